@@ -198,7 +198,7 @@ namespace Com.PritaNix.Shooter01
             {
                 if(isReloading)
                 {
-                    StopCoroutine("Reload");
+                    StopAllCoroutines();
                     isReloading = false;
                 }
 
