@@ -204,7 +204,12 @@ namespace Com.PritaNix.Shooter01
 
             if (isJumping)
             {
-                if (crouchActive) photonView.RPC("SetCrouch", RpcTarget.All, false);
+                if (crouchActive)
+                {
+                    photonView.RPC("SetCrouch", RpcTarget.All, false);
+                    weaponCurPos += Vector3.up * camChange;
+                    crouchActive = false;
+                }
                 rig.AddForce(Vector3.up * (jumpMod));
                 slideCur = 0f;
             }

@@ -144,7 +144,10 @@ namespace Com.PritaNix.Shooter01
                                         curBurst--;
                                     }
                                     else
+                                    {
                                         photonView.RPC("ReloadRPC", RpcTarget.All);
+                                        curBurst = 0;
+                                    }
                                 }
                                 else if (isReloading)
                                 {
@@ -368,7 +371,7 @@ namespace Com.PritaNix.Shooter01
 
         IEnumerator Reload()
         {
-            if (currentGunData.GetCurAmmo() > 0 && currentGunData.GetClip() != currentGunData.GetCurClip() && !isReloading)
+            if (cIndex < 10 && currentGunData.GetCurAmmo() > 0 && currentGunData.GetClip() != currentGunData.GetCurClip() && !isReloading)
             {
                 isReloading = true;
 

@@ -134,6 +134,11 @@ namespace UnityEngine
 
     public class HideInInspector : Attribute { }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string name) : base("The object " + name + " has been destroyed") { }
+    }
+
     public class Object
     {
         public string name;
@@ -194,7 +199,8 @@ namespace UnityEngine
 
         public void SetActive(bool value) => activeSelf = value;
         public bool activeInHierarchy => activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        // as in Unity, a destroyed object's components can't be asked for
+        public T GetComponent<T>() => destroyed ? throw new MissingReferenceException(name) : components.OfType<T>().FirstOrDefault();
         public T AddComponent<T>() where T : Component, new()
         {
             var c = new T { gameObject = this };

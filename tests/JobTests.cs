@@ -227,6 +227,10 @@ public class JobTests
         Program.Run("*60");
         Assert.Equal(0, shotgun.GetCurClip());
         Assert.Equal(29, rifle.GetCurClip());
+        Program.Run("Z");
+        Program.Run("R *60");
+        Assert.Equal(0, shotgun.GetCurClip());
+        Program.Run("Alpha1");
         shotgun.ammo = 0;
         shotgun.InitGun();
         shotgun.FireBullet();
@@ -251,6 +255,14 @@ public class JobTests
         Program.Run("R");
         Program.Run("Mouse0 *10");
         Assert.Equal(15, W.loadout[2].GetCurClip());
+        Program.Run("*60");
+        Gun burst = W.loadout[2];
+        burst.ammo = 0;
+        burst.InitGun();
+        while (burst.FireBullet()) { }
+        log.GetStringBuilder().Clear();
+        Program.Run("Mouse0 *10");
+        Assert.Single(log.ToString().Split('\n'), line => line.Contains("RPC ReloadRPC"));
     }
 
     [Fact]
