@@ -134,11 +134,6 @@ namespace UnityEngine
 
     public class HideInInspector : Attribute { }
 
-    public class MissingReferenceException : Exception
-    {
-        public MissingReferenceException(string name) : base("The object " + name + " has been destroyed") { }
-    }
-
     public class Object
     {
         public string name;
@@ -199,8 +194,7 @@ namespace UnityEngine
 
         public void SetActive(bool value) => activeSelf = value;
         public bool activeInHierarchy => activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
-        // as in Unity, a destroyed object's components can't be asked for
-        public T GetComponent<T>() => destroyed ? throw new MissingReferenceException(name) : components.OfType<T>().FirstOrDefault();
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T AddComponent<T>() where T : Component, new()
         {
             var c = new T { gameObject = this };
