@@ -212,7 +212,7 @@ namespace Com.PritaNix.Shooter01
 
             if (index < 10)
             {
-                GameObject t_obj = Instantiate(loadout[index].prefab, weaponParent.position, weaponParent.rotation, weaponParent) as GameObject;
+                GameObject t_obj = Instantiate(loadout[index].prefab, weaponParent.position, weaponParent.rotation, weaponParent);
                 t_obj.transform.localPosition = Vector3.zero;
                 t_obj.transform.localEulerAngles = Vector3.zero;
                 t_obj.GetComponent<Sway>().isMine = photonView.IsMine;
@@ -309,7 +309,7 @@ namespace Com.PritaNix.Shooter01
                 //Raycast
                 if (Physics.Raycast(t_spawn.position, bloom, out hit, 1000f, shootable))
                 {
-                    GameObject t_newHole = Instantiate(bulletHole, hit.point + hit.normal * 0.001f, Quaternion.identity) as GameObject;
+                    GameObject t_newHole = Instantiate(bulletHole, hit.point + hit.normal * 0.001f, Quaternion.identity);
                     t_newHole.transform.LookAt(hit.point + hit.normal);
                     Destroy(t_newHole, 10f);
 

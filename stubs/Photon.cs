@@ -73,7 +73,7 @@ namespace Photon.Pun
 
         public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
         {
-            var g = (GameObject)UnityEngine.Object.Instantiate(prefabs[prefabName], position, rotation);
+            var g = UnityEngine.Object.Instantiate(prefabs[prefabName], position, rotation);
             g.GetPhotonView().IsMine = true;
             return g;
         }

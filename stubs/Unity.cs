@@ -145,10 +145,10 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         internal Object Copy() => (Object)MemberwiseClone();
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent = null)
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
         {
             var map = new Dictionary<Object, Object>();
-            GameObject clone = ((GameObject)original).Clone(map);
+            GameObject clone = (original as GameObject).Clone(map);
             clone.name += "(Clone)";
             // references inside the prefab point at the clone's own parts
             foreach (Component c in map.Values.OfType<Component>().Where(c => !(c is Transform)))
@@ -169,7 +169,7 @@ namespace UnityEngine
             clone.transform.SetParent(parent);
             clone.transform.position = position;
             clone.transform.rotation = rotation;
-            return clone;
+            return clone as T;
         }
 
         public static void Destroy(Object obj, float t = 0f) => Engine.doomed.Add((obj, Time.time + t));
