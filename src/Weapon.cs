@@ -266,13 +266,13 @@ namespace Com.PritaNix.Shooter01
             if (!currentEquip) return;
 
             Transform t_anchor = currentEquip.transform.Find("Root");
-            Transform t_state_ads = currentEquip.transform.Find("States/Sprint");
+            Transform t_state_sprint = currentEquip.transform.Find("States/Sprint");
             Transform t_state_hip = currentEquip.transform.Find("States/Hip");
 
             if (isSprint && !isReloading)
             {
-                t_anchor.position = Vector3.Lerp(t_anchor.position, t_state_ads.position, Time.deltaTime * currentGunData.ads);
-                t_anchor.rotation = Quaternion.Lerp(t_anchor.rotation, t_state_ads.rotation, Time.deltaTime * currentGunData.ads);
+                t_anchor.position = Vector3.Lerp(t_anchor.position, t_state_sprint.position, Time.deltaTime * currentGunData.ads);
+                t_anchor.rotation = Quaternion.Lerp(t_anchor.rotation, t_state_sprint.rotation, Time.deltaTime * currentGunData.ads);
             }
             else
             {
