@@ -51,7 +51,7 @@ namespace Com.PritaNix.Shooter01
 
         public void ReloadGun()
         {
-            int t_fill = (int)Mathf.Min(clipSize - curClip, curAmmo);
+            int t_fill = Mathf.Min(clipSize - curClip, curAmmo);
             curClip += t_fill;
             curAmmo -= t_fill;
         }
