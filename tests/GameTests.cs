@@ -1,4 +1,4 @@
-// One test a job of shared/JOBS.md, then the rules the jobs rest on; each runs the example's scene
+// One test a feature of the game, then the rules the features rest on; each runs the example's scene
 using System;
 using System.IO;
 using System.Linq;
@@ -11,11 +11,11 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class GameTests
 {
     readonly StringWriter log = new StringWriter();
 
-    public JobTests()
+    public GameTests()
     {
         Console.SetOut(log);
         Program.Build();
@@ -34,7 +34,7 @@ public class JobTests
     static float Distance(Transform a, Transform b) => (a.position - b.position).magnitude;
 
     [Fact]
-    public void J1_SpawnBindsHudCamerasAndLayers()
+    public void SpawnBindsHudCamerasAndLayers()
     {
         Assert.Equal("(0.00, 1.00, 0.00)", P.transform.position.ToString());
         Assert.True(Camera.main == null);
@@ -48,7 +48,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_WalkSprintJumpCrouch()
+    public void WalkSprintJumpCrouch()
     {
         Program.Run("W *10");
         Assert.Equal(1f, Z, 2);
@@ -66,7 +66,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_DodgeWhenChargedAndMoving()
+    public void DodgeWhenChargedAndMoving()
     {
         Program.Run("*60");
         Assert.Equal(1f, Bar("Dodge"), 2);
@@ -77,7 +77,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_AimAndSprintPositions()
+    public void AimAndSprintPositions()
     {
         Program.Run("W Mouse1 *40");
         Assert.Equal(3f, Z, 1);
@@ -89,14 +89,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_MouseSwaysTheGun()
+    public void MouseSwaysTheGun()
     {
         Program.Run("mx=5 *20");
         Assert.InRange(Held.localEulerAngles.y, 350, 352);
     }
 
     [Fact]
-    public void J6_EquipAndHolster()
+    public void EquipAndHolster()
     {
         Program.Run("Alpha2");
         Program.Run("");
@@ -113,7 +113,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_ShootPelletsHolesAndSound()
+    public void ShootPelletsHolesAndSound()
     {
         Program.Run("Mouse0");
         Assert.Equal(5, W.loadout[0].GetCurClip());
@@ -125,7 +125,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_HitTargetAndPlayer()
+    public void HitTargetAndPlayer()
     {
         Program.Run("Mouse0");
         Assert.Equal(1f, Hitmarker);
@@ -139,7 +139,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_ReloadAfterReloadSpeed()
+    public void ReloadAfterReloadSpeed()
     {
         Program.Run("Mouse0");
         Program.Run("R");
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_DamageAndRespawn()
+    public void DamageAndRespawn()
     {
         Player first = P;
         Program.Run("K");
@@ -168,7 +168,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_PauseBlocksMovingFiringSwitchingAndSway()
+    public void PauseBlocksMovingFiringSwitchingAndSway()
     {
         Program.Run("Escape");
         Assert.True(Paused.pauseState);
@@ -188,7 +188,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_OwnerWritesPitchAndOtherCopyFollows()
+    public void OwnerWritesPitchAndOtherCopyFollows()
     {
         P.weaponParent.localEulerAngles = new Vector3(10, 0, 0);
         Program.Run("");
